@@ -180,10 +180,11 @@ public class AppTests : IDisposable
     [Fact]
     public void Menu_button_switches_between_search_and_types()
     {
-        act("click appHandle switch_seach_and_type");
-        Assert.Equal((true, false, app.icon[1]), (active("panel_menu_search"), active("panel_menu_type"), app.icon_menu_button.sprite));
-        act("click appHandle switch_seach_and_type");
-        Assert.Equal((false, true, app.icon[0]), (active("panel_menu_search"), active("panel_menu_type"), app.icon_menu_button.sprite));
+        foreach (bool search in new[] { true, false, true })
+        {
+            act("click appHandle switch_seach_and_type");
+            Assert.Equal((search, !search, app.icon[search ? 1 : 0]), (active("panel_menu_search"), active("panel_menu_type"), app.icon_menu_button.sprite));
+        }
     }
 
     [Fact]
