@@ -92,7 +92,7 @@ public class Panel_add_product : MonoBehaviour {
             {
                 MessageBoxManager.Show("Lost connect!", "Lost connect! please try againt!");
                 this.gameObject.SetActive(false);
-                break;
+                yield break;
             }
 
             yield return null;

@@ -46,7 +46,7 @@ public class Panel_view : MonoBehaviour {
             {
                 MessageBoxManager.Show("Lost connect!", "Lost connect! please try againt!");
                 this.gameObject.SetActive(false);
-                break;
+                yield break;
             }
 
             yield return null;
@@ -189,8 +189,6 @@ public class Panel_view : MonoBehaviour {
         form.AddField("id", id_product);
         form.AddField("func", "delete_product");
         StartCoroutine(handle_delete(form));
-        GameObject.Find("appHandle").GetComponent<appHandle>().get_list_home();
-        this.gameObject.SetActive(false);
     }
 
     public void  buy_now_product()
@@ -210,7 +208,7 @@ public class Panel_view : MonoBehaviour {
             {
                 MessageBoxManager.Show("Lost connect!", "Lost connect! please try againt!");
                 this.gameObject.SetActive(false);
-                break;
+                yield break;
             }
 
             yield return null;
@@ -224,5 +222,7 @@ public class Panel_view : MonoBehaviour {
         }
         string response = www.text;
         Debug.Log(response);
+        GameObject.Find("appHandle").GetComponent<appHandle>().get_list_home();
+        this.gameObject.SetActive(false);
     }
 }

@@ -85,8 +85,8 @@ public class appHandle : MonoBehaviour {
             if (elapsedTime >= 20f)
             {
                 Reign.MessageBoxManager.Show("Lost connect!", "Lost connect! please try againt!");
-                this.gameObject.SetActive(false);
-                break;
+                panel_waiting.SetActive(false);
+                yield break;
             }
 
             yield return null;
@@ -95,7 +95,7 @@ public class appHandle : MonoBehaviour {
         if (!www.isDone || !string.IsNullOrEmpty(www.error))
         {
             Reign.MessageBoxManager.Show("Lost connect!", "Lost connect! please try againt!");
-            this.gameObject.SetActive(false);
+            panel_waiting.SetActive(false);
             yield break;
         }
         string response = www.text;
@@ -205,7 +205,7 @@ public class appHandle : MonoBehaviour {
     public void show_product_user_login()
     {
         panel_account_manager.SetActive(false);
-        get_list_by_user(PlayerPrefs.GetString("username_login"));
+        get_list_by_user(PlayerPrefs.GetString("id_login"));
     }
 
     IEnumerator LoadPictureCoroutune(string url, Image imager_change)//Hàm load ảnh từ url trả về

@@ -30,7 +30,7 @@ public class panel_login : MonoBehaviour {
             {
                 MessageBoxManager.Show("Login", "Lost Connection!");
                 GameObject.Find("appHandle").GetComponent<appHandle>().panel_waiting.SetActive(false);
-                break;
+                yield break;
             }
 
             yield return null;

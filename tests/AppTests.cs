@@ -231,5 +231,6 @@ public class AppTests : IDisposable
         await server.StopAsync();
         act("click appHandle get_list_home");
         Assert.Contains("[box] Lost connect!: Lost connect! please try againt!", printed.ToString());
+        Assert.True(active("appHandle"));
     }
 }

@@ -88,8 +88,7 @@ class Catalogue
                 (about, kind, field) = (byId(companies, form["company"]), "c", "company");
                 break;
             case "user":
-                about = users.FirstOrDefault(u => s(u, "id") == form["user"] || s(u, "username") == form["user"]);
-                (kind, field) = ("u", "user");
+                (about, kind, field) = (byId(users, form["user"]), "u", "user");
                 break;
             default:
                 (about, kind, field) = (byId(types, types_view), "t", "type");
