@@ -70,7 +70,7 @@ public class Panel_view : MonoBehaviour {
         txt_desc_product.text = product["desc"].ToString();
         txt_price_product.text = product["price"].ToString();
         price_product = product["price_value"].ToString();
-        StartCoroutine(LoadPictureCoroutune(product["avatar"].ToString(), img_avatar_product));
+        StartCoroutine(LoadPictureCoroutine(product["avatar"].ToString(), img_avatar_product));
         url_image_payment = data["image_tip"].ToString();
         IList all_image = (IList)product["all_image"];
         if (all_image.Count > 0)
@@ -82,7 +82,7 @@ public class Panel_view : MonoBehaviour {
             foreach (string image_item in all_image)
             {
                 GameObject panel_new = (GameObject)GameObject.Instantiate(photo_product_item);
-                StartCoroutine(LoadPictureCoroutune(image_item.ToString(), panel_new.GetComponent<Image>()));
+                StartCoroutine(LoadPictureCoroutine(image_item.ToString(), panel_new.GetComponent<Image>()));
                 panel_new.transform.SetParent(panel_contain_photo.transform);
                 panel_new.transform.localScale = new Vector3(1f, 1f, 1f);
             }
@@ -100,14 +100,14 @@ public class Panel_view : MonoBehaviour {
         txt_author_name.text = author["name"].ToString();
 		txt_author_tip.text = author["tip"].ToString();
         id_author = author["id"].ToString();
-        StartCoroutine(LoadPictureCoroutune(author["avatar"].ToString(), img_author_avatar));
+        StartCoroutine(LoadPictureCoroutine(author["avatar"].ToString(), img_author_avatar));
         panel_product_scroll.GetComponent<ScrollRect>().verticalNormalizedPosition = 1f;
         IDictionary company = (IDictionary)product["company"];
         if (company != null)
         {
             txt_company_name.text = company["name"].ToString();
             txt_company_tip.text = company["tip"].ToString();
-            StartCoroutine(LoadPictureCoroutune(company["avatar"].ToString(), img_company_avatar));
+            StartCoroutine(LoadPictureCoroutine(company["avatar"].ToString(), img_company_avatar));
             id_company = company["id"].ToString();
             panel_contain_company.SetActive(true);
             count_panel++;
@@ -151,17 +151,17 @@ public class Panel_view : MonoBehaviour {
         StartCoroutine(handle_view(form));
     }
 
-    IEnumerator LoadPictureCoroutune(string url, Image imager_change)//Hàm load ảnh từ url trả về
+    IEnumerator LoadPictureCoroutine(string url, Image image_change)//Hàm load ảnh từ url trả về
     {
-        WWW profilePicRequest = new WWW(url);
-        yield return profilePicRequest;
+        WWW picture_request = new WWW(url);
+        yield return picture_request;
 
-        if (profilePicRequest.error == null)
+        if (picture_request.error == null)
         {
-            Texture2D myTexture = profilePicRequest.texture;
-            if (myTexture.EncodeToPNG().Length > 2)
+            Texture2D texture = picture_request.texture;
+            if (texture.EncodeToPNG().Length > 2)
             {
-                imager_change.sprite = Sprite.Create(myTexture, new Rect(0, 0, myTexture.width, myTexture.height), new Vector2(0, 0));
+                image_change.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             }
         }
     }

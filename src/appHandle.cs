@@ -115,10 +115,10 @@ public class appHandle : MonoBehaviour {
             panel_info_new.GetComponent<Panel_item_info>().txt_tip.text = data["tip"].ToString();
             if(type_view == "user")
             {
-                StartCoroutine(LoadPictureCoroutune(data["image_tip"].ToString(), panel_info_new.GetComponent<Panel_item_info>().image_info));
+                StartCoroutine(LoadPictureCoroutine(data["image_tip"].ToString(), panel_info_new.GetComponent<Panel_item_info>().image_info));
             }else if (type_view == "company")
             {
-                StartCoroutine(LoadPictureCoroutune(data["image_tip"].ToString(), panel_info_new.GetComponent<Panel_item_info>().image_info));
+                StartCoroutine(LoadPictureCoroutine(data["image_tip"].ToString(), panel_info_new.GetComponent<Panel_item_info>().image_info));
             }
             else
             {
@@ -135,7 +135,7 @@ public class appHandle : MonoBehaviour {
             panel_new.GetComponent<Panel_item_product>().txt_product_desc.text = product["desc"].ToString();
             panel_new.GetComponent<Panel_item_product>().txt_product_type.text = product["type"].ToString();
             panel_new.GetComponent<Panel_item_product>().txt_product_price.text = product["price"].ToString();
-            StartCoroutine(LoadPictureCoroutune(product["avatar"].ToString(), panel_new.GetComponent<Panel_item_product>().img_product_avatar));
+            StartCoroutine(LoadPictureCoroutine(product["avatar"].ToString(), panel_new.GetComponent<Panel_item_product>().img_product_avatar));
         }
 
         clear_child(panel_contain_all_menu.transform);
@@ -208,17 +208,17 @@ public class appHandle : MonoBehaviour {
         get_list_by_user(PlayerPrefs.GetString("id_login"));
     }
 
-    IEnumerator LoadPictureCoroutune(string url, Image imager_change)//Hàm load ảnh từ url trả về
+    IEnumerator LoadPictureCoroutine(string url, Image image_change)//Hàm load ảnh từ url trả về
     {
-        WWW profilePicRequest = new WWW(url);
-        yield return profilePicRequest;
+        WWW picture_request = new WWW(url);
+        yield return picture_request;
 
-        if (profilePicRequest.error == null)
+        if (picture_request.error == null)
         {
-            Texture2D myTexture = profilePicRequest.texture;
-            if (myTexture.EncodeToPNG().Length > 2)
+            Texture2D texture = picture_request.texture;
+            if (texture.EncodeToPNG().Length > 2)
             {
-                imager_change.sprite = Sprite.Create(myTexture, new Rect(0, 0, myTexture.width, myTexture.height), new Vector2(0, 0));
+                image_change.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             }
         }
     }
