@@ -86,8 +86,8 @@ public class Panel_view : MonoBehaviour {
                 panel_new.transform.SetParent(panel_contain_photo.transform);
                 panel_new.transform.localScale = new Vector3(1f, 1f, 1f);
             }
-            float panel_contain_height = 80 * all_image.Count;
-            panel_contain_photo.GetComponent<RectTransform>().sizeDelta = new Vector2(panel_contain_height, panel_contain_photo.GetComponent<RectTransform>().sizeDelta.y);
+            float panel_contain_width = 80 * all_image.Count;
+            panel_contain_photo.GetComponent<RectTransform>().sizeDelta = new Vector2(panel_contain_width, panel_contain_photo.GetComponent<RectTransform>().sizeDelta.y);
             panel_contain_photo.transform.parent.GetComponent<ScrollRect>().horizontalNormalizedPosition = -1f;
             panel_photo.SetActive(true);
             count_panel++;
