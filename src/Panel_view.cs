@@ -81,8 +81,8 @@ public class Panel_view : MonoBehaviour {
             }
             foreach (string image_item in all_image)
             {
-                GameObject panel_new = (GameObject)GameObject.Instantiate(photo_product_item);
-                StartCoroutine(LoadPictureCoroutine(image_item.ToString(), panel_new.GetComponent<Image>()));
+                GameObject panel_new = GameObject.Instantiate(photo_product_item);
+                StartCoroutine(LoadPictureCoroutine(image_item, panel_new.GetComponent<Image>()));
                 panel_new.transform.SetParent(panel_contain_photo.transform);
                 panel_new.transform.localScale = new Vector3(1f, 1f, 1f);
             }

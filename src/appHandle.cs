@@ -108,7 +108,7 @@ public class appHandle : MonoBehaviour {
         clear_child(panel_contain_all_product.transform);
         if (type_view != string.Empty)
         {
-            GameObject panel_info_new = (GameObject)GameObject.Instantiate(panel_item_info_template);
+            GameObject panel_info_new = GameObject.Instantiate(panel_item_info_template);
             panel_info_new.transform.SetParent(panel_contain_all_product.transform);
             panel_info_new.transform.localScale = new Vector3(1f, 1f, 1f);
             panel_info_new.GetComponent<Panel_item_info>().txt_title.text = data["title_show"].ToString();
@@ -127,7 +127,7 @@ public class appHandle : MonoBehaviour {
         }
         foreach (IDictionary product in all_product)
         {
-            GameObject panel_new = (GameObject)GameObject.Instantiate(panel_product_item_template);
+            GameObject panel_new = GameObject.Instantiate(panel_product_item_template);
             panel_new.transform.SetParent(panel_contain_all_product.transform);
             panel_new.transform.localScale = new Vector3(1f, 1f, 1f);
             panel_new.GetComponent<Panel_item_product>().id = product["id"].ToString();
@@ -142,7 +142,7 @@ public class appHandle : MonoBehaviour {
         list_menu_item.Clear();
         foreach (IDictionary menu in all_menu)
         {
-            GameObject panel_new = (GameObject)GameObject.Instantiate(menu_item_template);
+            GameObject panel_new = GameObject.Instantiate(menu_item_template);
             panel_new.transform.SetParent(panel_contain_all_menu.transform);
             panel_new.transform.localScale = new Vector3(1f, 1f, 1f);
             panel_new.GetComponent<menu_item>().txt_name.text = menu["menu_name"].ToString();

@@ -17,10 +17,10 @@ namespace UnityEngine
         public string name;
 
         // Clones the object with its children and components; fields that point inside the original point at the clone's copies.
-        public static Object Instantiate(Object original)
+        public static T Instantiate<T>(T original) where T : Object
         {
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
-            GameObject clone = copy((GameObject)original, map);
+            GameObject clone = copy(original as GameObject, map);
             clone.name = original.name + "(Clone)";
             foreach (KeyValuePair<Object, Object> pair in map)
             {
@@ -34,7 +34,7 @@ namespace UnityEngine
                     }
                 }
             }
-            return clone;
+            return (T)(Object)clone;
         }
 
         static GameObject copy(GameObject original, Dictionary<Object, Object> map)
