@@ -27,7 +27,7 @@ public static class Scene
         app.panel_product_item_template = template<Panel_item_product>("product");
         app.menu_item_template = template<menu_item>("menu_item");
         app.panel_item_info_template = template<Panel_item_info>("info");
-        app.icon = Enumerable.Range(0, 3).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0, 0))).ToArray();
+        app.icon = Enumerable.Range(0, 3).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
         fill(app, canvas);
         app.icon_menu_button.sprite = app.icon[0];
         move(app.panel_info_login, app.txt_info_username, app.img_info_avatar);

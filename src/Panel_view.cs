@@ -84,7 +84,7 @@ public class Panel_view : MonoBehaviour {
                 GameObject panel_new = GameObject.Instantiate(photo_product_item);
                 StartCoroutine(LoadPictureCoroutine(image_item, panel_new.GetComponent<Image>()));
                 panel_new.transform.SetParent(panel_contain_photo.transform);
-                panel_new.transform.localScale = new Vector3(1f, 1f, 1f);
+                panel_new.transform.localScale = Vector3.one;
             }
             float panel_contain_width = 80 * all_image.Count;
             panel_contain_photo.GetComponent<RectTransform>().sizeDelta = new Vector2(panel_contain_width, panel_contain_photo.GetComponent<RectTransform>().sizeDelta.y);
@@ -161,7 +161,7 @@ public class Panel_view : MonoBehaviour {
             Texture2D texture = picture_request.texture;
             if (texture.EncodeToPNG().Length > 2)
             {
-                image_change.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
+                image_change.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
             }
         }
     }

@@ -110,7 +110,7 @@ public class appHandle : MonoBehaviour {
         {
             GameObject panel_info_new = GameObject.Instantiate(panel_item_info_template);
             panel_info_new.transform.SetParent(panel_contain_all_product.transform);
-            panel_info_new.transform.localScale = new Vector3(1f, 1f, 1f);
+            panel_info_new.transform.localScale = Vector3.one;
             panel_info_new.GetComponent<Panel_item_info>().txt_title.text = data["title_show"].ToString();
             panel_info_new.GetComponent<Panel_item_info>().txt_tip.text = data["tip"].ToString();
             if(type_view == "user")
@@ -129,7 +129,7 @@ public class appHandle : MonoBehaviour {
         {
             GameObject panel_new = GameObject.Instantiate(panel_product_item_template);
             panel_new.transform.SetParent(panel_contain_all_product.transform);
-            panel_new.transform.localScale = new Vector3(1f, 1f, 1f);
+            panel_new.transform.localScale = Vector3.one;
             panel_new.GetComponent<Panel_item_product>().id = product["id"].ToString();
             panel_new.GetComponent<Panel_item_product>().txt_product_name.text = product["name"].ToString();
             panel_new.GetComponent<Panel_item_product>().txt_product_desc.text = product["desc"].ToString();
@@ -144,7 +144,7 @@ public class appHandle : MonoBehaviour {
         {
             GameObject panel_new = GameObject.Instantiate(menu_item_template);
             panel_new.transform.SetParent(panel_contain_all_menu.transform);
-            panel_new.transform.localScale = new Vector3(1f, 1f, 1f);
+            panel_new.transform.localScale = Vector3.one;
             panel_new.GetComponent<menu_item>().txt_name.text = menu["menu_name"].ToString();
             panel_new.GetComponent<menu_item>().id = menu["menu_id"].ToString();
             list_menu_item.Add(menu["menu_name"].ToString());
@@ -218,7 +218,7 @@ public class appHandle : MonoBehaviour {
             Texture2D texture = picture_request.texture;
             if (texture.EncodeToPNG().Length > 2)
             {
-                image_change.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
+                image_change.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
             }
         }
     }

@@ -130,8 +130,8 @@ namespace UnityEngine
 
     public class RectTransform : Transform { public Vector2 sizeDelta; }
 
-    public record struct Vector2(float x, float y);
-    public record struct Vector3(float x, float y, float z);
+    public record struct Vector2(float x, float y) { public static Vector2 zero => new(0, 0); }
+    public record struct Vector3(float x, float y, float z) { public static Vector3 one => new(1, 1, 1); }
     public record struct Rect(float x, float y, float width, float height);
 
     public class Texture2D(int width, int height)
