@@ -25,9 +25,7 @@ public class panel_add_item : MonoBehaviour {
     }
     public void take_a_pic()
     {
-        {
-            StreamManager.LoadCameraPicker(CameraQuality.Med, 500, 500,imageLoadedCallback);
-        }
+        StreamManager.LoadCameraPicker(CameraQuality.Med, 500, 500,imageLoadedCallback);
     }
     public void choice_a_pic()
     {
@@ -47,9 +45,9 @@ public class panel_add_item : MonoBehaviour {
         try
         {
             datas = new byte[stream.Length];//lưu vào biến avatar
-            stream.Read(datas, 0, datas.Length);//b1.-Lưu biến avatar từ steam
-            Texture2D texture = new Texture2D(4, 4);//b2.chuyển thành ảnh
-            texture.LoadImage(datas);//b2.chuyển thành ảnh
+            stream.Read(datas, 0, datas.Length);//Lưu biến avatar từ stream
+            Texture2D texture = new Texture2D(4, 4);//chuyển thành ảnh
+            texture.LoadImage(datas);//chuyển thành ảnh
             texture.Apply();
             img_avatar.texture = texture;
         }
